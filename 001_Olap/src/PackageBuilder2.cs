@@ -23,8 +23,8 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
     private static readonly ILog logger = LogManager.GetLogger(typeof(DataFlowBuilder));
     public static Database TargetDatabase;
 
-    public PackageBuilder2(PackageInfo packageInfo, Database targetDatabase)
-        : base(packageInfo, null)
+    public PackageBuilder2(PackageInfo packageInfo, Database targetDatabase, Welralix.Olap.Licensing.GeneratorLicense license)
+        : base(packageInfo, license)
     {
         TargetDatabase = targetDatabase;
     }

@@ -75,7 +75,7 @@ namespace Welralix.Olap.Licensing
                 Type type = typeof(GeneratorLicense);
                 // Validate calls back into this object through the key-provider members below.
                 // Those must not depend on fields that are set later.
-                _license = (Manco.Licensing.License)LicenseManager.Validate(type, this);
+                _license = (Manco.Licensing.License)System.ComponentModel.LicenseManager.Validate(type, this);
                 // Both the calling and the licensed assembly are set to this assembly, so the
                 // check is tied to this library.
                 _license.CallingAssembly = type.Assembly;
