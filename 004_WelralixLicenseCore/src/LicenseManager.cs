@@ -72,7 +72,7 @@ namespace Welralix.License.Core
             }
             catch (Exception ex)
             {
-                throw new LicenseException("Сервис активации отказал: " + ex.Message, ex);
+                throw new LicenseException("Активация не выполнена. " + ex.Message, ex);
             }
             SetNewLicense(ref license, licenseKeyProvider, licenseContent, key);
             return key;

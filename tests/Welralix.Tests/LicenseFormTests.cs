@@ -62,6 +62,23 @@ namespace Welralix.Tests
         }
 
         [Fact]
+        public void TheGeneratorShowsItsTrialLicenceAndActivationIsRefused()
+        {
+            pick("selectProtectedAssembly", typeof(Welralix.Olap.Licensing.GeneratorLicense).Assembly.Location);
+            Assert.Equal("", Gui.Field<MemoEdit>(form, "activationKeyMemoEdit").Text);
+            Assert.Equal(new Manco.Licensing.License().SystemInfo, Gui.Field<TextEdit>(form, "systemInfoTextEdit").Text);
+            var expiration = Gui.Field<DevExpress.XtraLayout.SimpleLabelItem>(form, "expirationInfoLabel");
+            Assert.Equal("Дней до окончания пробного периода: 0", expiration.Text);
+            Assert.Equal(DevExpress.XtraLayout.Utils.LayoutVisibility.Always, expiration.Visibility);
+
+            pick("selectLicenseFile", licenseFile);
+            Gui.Field<MemoEdit>(form, "activationKeyMemoEdit").Text = "ABCD-EFGH";
+            string message = accept();
+            Assert.StartsWith("Активация не выполнена.", message);
+            Assert.DoesNotContain("Лицензия успешно применена.", message);
+        }
+
+        [Fact]
         public void AnAssemblyWithoutTheLicensingAttributeIsRefused()
         {
             pick("selectProtectedAssembly", typeof(SimpleButton).Assembly.Location);

@@ -1,0 +1,98 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Welralix.Olap.Gui;
+using Welralix.Olap.Licensing;
+using Xunit;
+
+namespace Welralix.Tests
+{
+    public class GeneratorTests : IDisposable
+    {
+        private readonly string output = Path.Combine(Path.GetTempPath(), "wlx-out-" + Guid.NewGuid().ToString("N"));
+        private readonly string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sales.xml");
+        private readonly string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Welralix.Olap.exe");
+
+        public void Dispose()
+        {
+            if (Directory.Exists(output)) Directory.Delete(output, true);
+        }
+
+        [Fact]
+        public void TheLicenceIsAnExpiredTrialThatNoKeyMakesValid()
+        {
+            var license = new GeneratorLicense();
+            Assert.Equal(LicenseType.Trial, license.GetLicenseType());
+            Assert.True(license.IsEvaluation());
+            Assert.True(license.IsExpired());
+
+            license.SetActivationKey("ABCD-EFGH");
+            Assert.Equal("ABCD-EFGH", license.GetActivationKey());
+            Assert.False(license.IsLicenseValid());
+
+            var info = new GeneratorInfo(sample, output);
+            Assert.Equal("Лицензия: Trial, срок истек. Осталось дней: 0. Ограничения пробной версии действуют.", info.getDisplayLicenseInfo());
+        }
+
+        [Fact]
+        public void TheProgramWritesWhatItCanBuildAndExitsWithTheFailures()
+        {
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + sample + "\" \"" + output + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                RedirectStandardOutput = true
+            };
+            using (var process = Process.Start(start))
+            {
+                process.StandardOutput.ReadToEndAsync();
+                string errors = process.StandardError.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+
+                Assert.Equal(1, process.ExitCode);
+                Assert.Contains("Ошибка: Не построены пакеты: Инкрементальная загрузка: The executable moniker \"1482855794\"", errors);
+                Assert.Contains("Аналитическая база: The executable moniker \"1482856656\"", errors);
+            }
+            Assert.Equal(new[] { "Преобразования.dtsx", "Хранилище.dtsx" },
+                Array.ConvertAll(Directory.GetFiles(output), Path.GetFileName).OrderBy(n => n));
+            Assert.Contains("<Task Name=\"Settings\"", File.ReadAllText(Path.Combine(output, "Хранилище.dtsx")));
+        }
+
+        [Fact]
+        public void TheProgramReportsAMissingSchema()
+        {
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" missing.xml \"" + output + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                RedirectStandardOutput = true
+            };
+            using (var process = Process.Start(start))
+            {
+                process.StandardOutput.ReadToEndAsync();
+                string errors = process.StandardError.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Equal(1, process.ExitCode);
+                Assert.Contains("Ошибка: Could not find file", errors);
+            }
+        }
+
+        [Fact]
+        public void ACancelledRunStopsBetweenBuilders()
+        {
+            var worker = new GeneratorWorker(new GeneratorInfo(sample, output)) { WorkerSupportsCancellation = true };
+            var done = new ManualResetEvent(false);
+            RunWorkerCompletedEventArgs result = null;
+            worker.RunWorkerCompleted += (sender, e) => { result = e; done.Set(); };
+            worker.RunWorkerAsync();
+            worker.CancelAsync();
+
+            Assert.True(done.WaitOne(60000));
+            Assert.True(result.Cancelled);
+            Assert.True(Directory.GetFiles(output).Length < 2);
+        }
+    }
+}
