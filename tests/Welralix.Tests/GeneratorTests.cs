@@ -40,22 +40,10 @@ namespace Welralix.Tests
         [Fact]
         public void TheProgramWritesWhatItCanBuildAndExitsWithTheFailures()
         {
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + sample + "\" \"" + output + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardError = true,
-                RedirectStandardOutput = true
-            };
-            using (var process = Process.Start(start))
-            {
-                process.StandardOutput.ReadToEndAsync();
-                string errors = process.StandardError.ReadToEnd();
-                Assert.True(process.WaitForExit(60000));
-
-                Assert.Equal(1, process.ExitCode);
-                Assert.Contains("Ошибка: Не построены пакеты: Инкрементальная загрузка: The executable moniker \"1482855794\"", errors);
-                Assert.Contains("Аналитическая база: The executable moniker \"1482856656\"", errors);
-            }
+            string errors;
+            Assert.Equal(1, run("\"" + sample + "\"", out errors));
+            Assert.Contains("Ошибка: Не построены пакеты: Инкрементальная загрузка: The executable moniker \"1482855794\"", errors);
+            Assert.Contains("Аналитическая база: The executable moniker \"1482856656\"", errors);
             Assert.Equal(new[] { "Преобразования.dtsx", "Хранилище.dtsx" },
                 Array.ConvertAll(Directory.GetFiles(output), Path.GetFileName).OrderBy(n => n));
             Assert.Contains("<Task Name=\"Settings\"", File.ReadAllText(Path.Combine(output, "Хранилище.dtsx")));
@@ -64,7 +52,15 @@ namespace Welralix.Tests
         [Fact]
         public void TheProgramReportsAMissingSchema()
         {
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\" missing.xml \"" + output + "\"")
+            string errors;
+            Assert.Equal(1, run("missing.xml", out errors));
+            Assert.Contains("Ошибка: Could not find file", errors);
+        }
+
+        /// <summary>Runs the generator on a schema into the output folder; returns its exit code.</summary>
+        private int run(string schema, out string errors)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + schema + " \"" + output + "\"")
             {
                 UseShellExecute = false,
                 RedirectStandardError = true,
@@ -73,10 +69,12 @@ namespace Welralix.Tests
             using (var process = Process.Start(start))
             {
                 process.StandardOutput.ReadToEndAsync();
-                string errors = process.StandardError.ReadToEnd();
-                Assert.True(process.WaitForExit(60000));
-                Assert.Equal(1, process.ExitCode);
-                Assert.Contains("Ошибка: Could not find file", errors);
+                var stderr = process.StandardError.ReadToEndAsync();
+                bool exited = process.WaitForExit(60000);
+                if (!exited) process.Kill();
+                Assert.True(exited, "the generator did not exit");
+                errors = stderr.Result;
+                return process.ExitCode;
             }
         }
 

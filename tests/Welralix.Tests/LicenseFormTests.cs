@@ -64,7 +64,7 @@ namespace Welralix.Tests
         [Fact]
         public void TheGeneratorShowsItsTrialLicenceAndActivationIsRefused()
         {
-            pick("selectProtectedAssembly", typeof(Welralix.Olap.Licensing.GeneratorLicense).Assembly.Location);
+            pick("selectProtectedAssembly", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Welralix.Olap.exe"));
             Assert.Equal("", Gui.Field<MemoEdit>(form, "activationKeyMemoEdit").Text);
             Assert.Equal(new Manco.Licensing.License().SystemInfo, Gui.Field<TextEdit>(form, "systemInfoTextEdit").Text);
             var expiration = Gui.Field<DevExpress.XtraLayout.SimpleLabelItem>(form, "expirationInfoLabel");
