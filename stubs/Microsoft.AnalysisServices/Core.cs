@@ -44,11 +44,6 @@ namespace Microsoft.AnalysisServices
             this.owner = owner;
         }
 
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
         public T this[int index]
         {
             get { return items[index]; }
@@ -79,11 +74,6 @@ namespace Microsoft.AnalysisServices
             T item = FindByName(name);
             if (item == null) throw new ArgumentException("No object of the collection has the name '" + name + "'.", "name");
             return item;
-        }
-
-        public bool Contains(string id)
-        {
-            return Find(id) != null;
         }
 
         /// <summary>Adds an object; its name and ID must be new to the collection.</summary>
@@ -137,11 +127,6 @@ namespace Microsoft.AnalysisServices
     public class PartCollection<T> : IEnumerable<T>
     {
         private readonly List<T> items = new List<T>();
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
 
         public T this[int index]
         {

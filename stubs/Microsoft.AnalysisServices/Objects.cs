@@ -157,11 +157,6 @@ namespace Microsoft.AnalysisServices
 
     public class AttributeRelationship : NamedComponent
     {
-        public string AttributeID
-        {
-            get { return ID; }
-        }
-
         public RelationshipType RelationshipType { get; set; }
     }
 

@@ -297,11 +297,6 @@ namespace Microsoft.SqlServer.Dts.Runtime
     {
         private readonly List<DtsContainer> items = new List<DtsContainer>();
 
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
         /// <summary>Makes the executable that a public moniker names; any other moniker is refused.</summary>
         public Executable Add(string moniker)
         {
@@ -477,16 +472,6 @@ namespace Microsoft.SqlServer.Dts.Runtime
                 throw new ArgumentException("The variable \"" + variable.QualifiedName + "\" already exists.", "name");
             items.Add(variable);
             return variable;
-        }
-
-        public bool Contains(string name)
-        {
-            return items.Exists(v => v.Name == name || v.QualifiedName == name);
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
         }
 
         public IEnumerator GetEnumerator()
