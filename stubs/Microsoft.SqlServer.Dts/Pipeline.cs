@@ -107,10 +107,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
         {
             foreach (IDTSCustomProperty90 property in items)
             {
-                writer.WriteStartElement("Property");
-                writer.WriteAttributeString("Name", property.Name);
-                writer.WriteString(Convert.ToString(property.Value, CultureInfo.InvariantCulture));
-                writer.WriteEndElement();
+                DtsObject.WriteProperty(writer, property.Name, property.Value);
             }
         }
     }
@@ -157,6 +154,17 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
         public int Precision { get; set; }
         public int Scale { get; set; }
         public int CodePage { get; set; }
+
+        /// <summary>Takes the name and type fields of another column.</summary>
+        internal void CopyFrom(TypedColumn column)
+        {
+            Name = column.Name;
+            DataType = column.DataType;
+            Length = column.Length;
+            Precision = column.Precision;
+            Scale = column.Scale;
+            CodePage = column.CodePage;
+        }
 
         internal void WriteType(XmlWriter writer)
         {
@@ -285,13 +293,8 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
                 foreach (IDTSOutputColumn90 column in Upstream.OutputColumnCollection)
                 {
                     IDTSVirtualInputColumn90 virtualColumn = new IDTSVirtualInputColumn90();
-                    virtualColumn.Name = column.Name;
+                    virtualColumn.CopyFrom(column);
                     virtualColumn.LineageID = column.LineageID;
-                    virtualColumn.DataType = column.DataType;
-                    virtualColumn.Length = column.Length;
-                    virtualColumn.Precision = column.Precision;
-                    virtualColumn.Scale = column.Scale;
-                    virtualColumn.CodePage = column.CodePage;
                     virtualInput.VirtualInputColumnCollection.Add(virtualColumn);
                 }
             }
@@ -455,13 +458,8 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
                 }
                 if (upstream == null) throw new ArgumentException("No upstream column has the lineage ID " + lineageID + ".", "lineageID");
                 column = new IDTSInputColumn90();
-                column.Name = upstream.Name;
+                column.CopyFrom(upstream);
                 column.LineageID = lineageID;
-                column.DataType = upstream.DataType;
-                column.Length = upstream.Length;
-                column.Precision = upstream.Precision;
-                column.Scale = upstream.Scale;
-                column.CodePage = upstream.CodePage;
                 input.InputColumnCollection.Add(column);
             }
             column.UsageType = usageType;

@@ -54,6 +54,14 @@ namespace Microsoft.SqlServer.Dts.Runtime
         {
             writer.WriteString(Convert.ToString(value, CultureInfo.InvariantCulture));
         }
+
+        internal static void WriteProperty(XmlWriter writer, string name, object value)
+        {
+            writer.WriteStartElement("Property");
+            writer.WriteAttributeString("Name", name);
+            WriteValue(writer, value);
+            writer.WriteEndElement();
+        }
     }
 
     /// <summary>A named value; the bag that holds it takes any name.</summary>
@@ -106,10 +114,7 @@ namespace Microsoft.SqlServer.Dts.Runtime
         {
             foreach (DtsProperty property in items)
             {
-                writer.WriteStartElement("Property");
-                writer.WriteAttributeString("Name", property.Name);
-                DtsObject.WriteValue(writer, property.Value);
-                writer.WriteEndElement();
+                DtsObject.WriteProperty(writer, property.Name, property.Value);
             }
         }
     }
