@@ -92,5 +92,28 @@ namespace Welralix.Tests
             Assert.True(result.Cancelled);
             Assert.True(Directory.GetFiles(output).Length < 2);
         }
+
+        [Fact]
+        public void ACancelDuringTheLastBuilderEndsTheRunAsCancelled()
+        {
+            // Progress is then raised on the worker's thread, so the cancel lands during the builder.
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            var worker = new GeneratorWorker(new GeneratorInfo(sample, output)) { WorkerSupportsCancellation = true };
+            RunWorkerCompletedEventArgs result = null;
+            worker.ProgressChanged += (sender, e) => { if ((string)e.UserState == "Построение пакета: Аналитическая база") worker.CancelAsync(); };
+            worker.RunWorkerCompleted += (sender, e) => result = e;
+            worker.RunWorkerAsync();
+            SynchronizationContext.SetSynchronizationContext(previous);
+
+            Assert.True(SpinWait.SpinUntil(() => result != null, 60000));
+            Assert.True(result.Cancelled);
+            Assert.Equal(2, Directory.GetFiles(output).Length);
+        }
+
+        private class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state) { callback(state); }
+        }
     }
 }

@@ -24,7 +24,8 @@ namespace Welralix.Olap.Gui
 
         /// <summary>
         /// Runs each builder in turn. A failed builder is logged and reported and the next one runs;
-        /// after the last, the failures end the run with one error that names them.
+        /// after the last, the failures end the run with one error that names them. A cancel, seen
+        /// before each builder and after the last, ends the run as cancelled instead.
         /// </summary>
         protected override void OnDoWork(DoWorkEventArgs e)
         {
@@ -39,12 +40,16 @@ namespace Welralix.Olap.Gui
 
             Directory.CreateDirectory(_info.OutputFolder);
             var failures = new List<string>();
-            for (int i = 0; i < steps.Count; i++)
+            for (int i = 0; i <= steps.Count; i++)
             {
                 if (CancellationPending)
                 {
                     e.Cancel = true;
                     return;
+                }
+                if (i == steps.Count)
+                {
+                    break;
                 }
                 string caption = steps[i].Key;
                 ReportProgress(i * 100 / steps.Count, "Построение пакета: " + caption);
