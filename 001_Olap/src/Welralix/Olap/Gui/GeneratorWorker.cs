@@ -24,8 +24,8 @@ namespace Welralix.Olap.Gui
 
         /// <summary>
         /// Runs each builder in turn. A failed builder is logged and reported and the next one runs;
-        /// after the last, the failures end the run with one error that names them. A cancel, seen
-        /// before each builder and after the last, ends the run as cancelled instead.
+        /// after the last, the failures end the run with one error that names them. A cancel stops
+        /// the loop before the next builder; any cancel, even during the last, ends the run as cancelled.
         /// </summary>
         protected override void OnDoWork(DoWorkEventArgs e)
         {
@@ -40,17 +40,8 @@ namespace Welralix.Olap.Gui
 
             Directory.CreateDirectory(_info.OutputFolder);
             var failures = new List<string>();
-            for (int i = 0; i <= steps.Count; i++)
+            for (int i = 0; i < steps.Count && !CancellationPending; i++)
             {
-                if (CancellationPending)
-                {
-                    e.Cancel = true;
-                    return;
-                }
-                if (i == steps.Count)
-                {
-                    break;
-                }
                 string caption = steps[i].Key;
                 ReportProgress(i * 100 / steps.Count, "Построение пакета: " + caption);
                 try
@@ -67,6 +58,11 @@ namespace Welralix.Olap.Gui
                     failures.Add(caption + ": " + ex.Message);
                     ReportProgress(i * 100 / steps.Count, "Ошибка: " + caption + ": " + ex.Message);
                 }
+            }
+            if (CancellationPending)
+            {
+                e.Cancel = true;
+                return;
             }
             ReportProgress(100, "Готово");
             if (failures.Count > 0)
