@@ -394,10 +394,10 @@ internal sealed class CubeBuilder
 
                     suffix = index == -1
                                      ? sAgg.Trim()
-                                     : sAgg.Substring(0, index);
+                                     : sAgg.Substring(0, index).Trim();
                     sAgg = index == -1
                                ? string.Empty
-                               : sAgg.Substring(suffix.Length + 1).Trim();
+                               : sAgg.Substring(index + 1).Trim();
 
                     if (suffix.StartsWith(suffix) &&
                         !children.ContainsKey(suffix))

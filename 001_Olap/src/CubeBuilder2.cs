@@ -260,9 +260,9 @@ internal sealed class CubeBuilder2 {
                     Dimension dim = db.Dimensions[ti.Name];
                     //Создание многомерных аттрибутов для измерений
                     foreach (ReferenceInfo ri in ti.Dimensions) {
-                        // Self-references are skipped. The dimension attribute with this name was
-                        // created in CreateStorageDims.
-                        if (ri.TypeName != ti.Name && ri.Dimension.UseInOlap) {
+                        // Self-references are skipped, and so are the references that
+                        // CreateStorageDims left out; it created the attribute with this name.
+                        if (ri.TypeName != ti.Name && ri.Dimension.UseInOlap && ri.DataMember != StringResolver.LookupText(1482857927)) {
                             DimensionAttribute attribute = dim.Attributes[ri.Name];
                             attribute.NameColumn = CubeSchemaHelpers.CreateDataItem(dsv, ri.Dimension.Name, CUBE_INAME_PREFULL);
                         }

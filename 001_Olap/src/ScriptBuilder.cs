@@ -29,7 +29,7 @@ static class ScriptBuilder
             {
                 AppendTableDefinition(sqlScript, tab, TableKind.Merged, false);
                 if (package.CreateIncPackage && tab.IncrementInfo != null)
-                    CreateIncComponents(package, sqlScript, tab, false);
+                    CreateIncComponents(package, sqlScript, tab, true);
             }
             else
             {
@@ -72,9 +72,8 @@ static class ScriptBuilder
         string text = sqlScript.ToString();
         
         // Each statement written by WriteView ends with " UNION " (seven characters), so the last
-        // one is cut off here. If no table has a key or identity the text is empty and Substring
-        // throws.
-        return text.Substring(0, text.Length - 7);
+        // one is cut off here. If no table has a key or identity the text is empty and stays so.
+        return text.Length == 0 ? text : text.Substring(0, text.Length - 7);
     }
     
     /// <summary>

@@ -71,6 +71,26 @@ namespace Welralix.Tests
         }
 
         [Fact]
+        public void AReferenceThatTheStorageDimensionLeavesOutGetsNoNameColumn()
+        {
+            var product = sample.FindTable("Product");
+            var excluded = new ReferenceInfo { Name = "OldCategoryRef", DataMember = "1482857927", TypeName = "Category", Dimension = sample.FindTable("Category") };
+            product.Dimensions = product.Dimensions.Concat(new[] { excluded }).ToArray();
+            Database database = null;
+            ScriptHelper.BuildDatabaseScript(sample, ref database, null);
+            Assert.Equal(new[] { "CategoryRef", "Product" }, database.Dimensions["Product"].Attributes.Select(a => a.Name));
+        }
+
+        [Fact]
+        public void AggregationItemsAreTrimmedBeforeTheSeparator()
+        {
+            sample.Cubes[0].MeasureGroups[0].Measures[0].AggregationFunction = "1482850393 1482850519";
+            Database database = null;
+            ScriptHelper.BuildDatabaseScript(sample, ref database, null);
+            Assert.DoesNotContain(database.Cubes["SalesCube"].MeasureGroups["SalesMG"].Measures, m => m.Name != m.Name.Trim());
+        }
+
+        [Fact]
         public void DecimalColumnsBindAsCurrencyAndMissingColumnsBindToNothing()
         {
             var database = new Database("d", "d");

@@ -120,6 +120,23 @@ namespace Welralix.Tests
         }
 
         [Fact]
+        public void AKeyedTableWithAnIncrementAlsoGetsItsDimensionStatements()
+        {
+            var template = sample.FindTable("1482861175").Clone();
+            template.Name = "1482861278";
+            sample.Tables = sample.Tables.Concat(new[] { template }).ToArray();
+            sample.FindTable("Product").IncrementInfo = sample.FindTable("Sales").IncrementInfo;
+            Assert.Contains("1482861229", ScriptBuilder.BuildScript(sample));
+        }
+
+        [Fact]
+        public void ASourceListWithNoKeyedTableIsEmpty()
+        {
+            sample.Tables = sample.Tables.Where(t => t.GetKeyOrIdentity() == null).ToArray();
+            Assert.Equal(string.Empty, ScriptBuilder.BuildSourceList(sample));
+        }
+
+        [Fact]
         public void AnUnsupportedColumnTypeStopsTheWarehouseScript()
         {
             sample.Tables[0].Attributes[1].DbType = System.Data.SqlDbType.Image;
