@@ -557,7 +557,7 @@ internal sealed class CubeBuilder
             {
                 // Only the first link is used for the foreign key; a dimension with no links
                 // throws here.
-                AddLinkedDimension(mg, mgDimInfo.LinkedCubeDim, pMgInfo.FactTableName, mgDimInfo.Links[0].FactFKColumn, pIgnoreImages);
+                AddLinkedDimension(mg, mgDimInfo.LinkedCubeDim, pMgInfo.FactTableName, mgDimInfo.Links[0].FactFKColumn, pHasImageColumn && !pIgnoreImages);
             }
             else if (mgDimInfo.Kind == StringResolver.LookupText(1482853537))
             {

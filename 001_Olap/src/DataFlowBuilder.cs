@@ -893,6 +893,7 @@ internal abstract class DataFlowBuilder
         catch
         {
             log.Debug(StringResolver.LookupText(1482856794) + command.CommandText);
+            wrapper.ReleaseConnections();
             throw;
         }
 

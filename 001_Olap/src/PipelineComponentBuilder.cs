@@ -85,14 +85,19 @@ sealed class PipelineComponentBuilder
         // The connection must be acquired before ReinitializeMetaData so column metadata can be
         // read from the database.
         mcw.AcquireConnections(null);
-        mcw.ReinitializeMetaData();
-
-        if (configurator != null)
+        try
         {
-            configurator(component, mcw);
-        }
+            mcw.ReinitializeMetaData();
 
-        mcw.ReleaseConnections();
+            if (configurator != null)
+            {
+                configurator(component, mcw);
+            }
+        }
+        finally
+        {
+            mcw.ReleaseConnections();
+        }
 
         return component;
     }

@@ -42,6 +42,8 @@ internal sealed class TimestampedPackageBuilder : DataFlowBuilder
         Executable taskAlterDestination = null;
         if (srv.Connected)
         {
+            // The connection only tells whether the server is reachable; it is closed at once.
+            srv.Disconnect();
             logger.Debug(StringResolver.LookupText(1482857352));
             // The connection string carries an empty database name, so this task is not bound to
             // the database it deletes.
@@ -63,7 +65,7 @@ internal sealed class TimestampedPackageBuilder : DataFlowBuilder
             xmlaPacketStr
             );
 
-        if (srv.Connected)
+        if (taskAlterDestination != null)
         {
             //link tasks only if the first destination task was constructed
             AddPrecedenceConstraint(scMain, taskAlterDestination, taskCreateDestination, DTSExecResult.Completion);

@@ -216,5 +216,10 @@ namespace Microsoft.AnalysisServices
         {
             throw new InvalidOperationException("No Analysis Services server can be reached: " + connectionString);
         }
+
+        public void Disconnect()
+        {
+            Connected = false;
+        }
     }
 }

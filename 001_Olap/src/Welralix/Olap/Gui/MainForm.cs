@@ -206,7 +206,7 @@ namespace Welralix.Olap.Gui
             this.Load += delegate
             {
                 Assembly entry = Assembly.GetEntryAssembly();
-                this.Text = this.Text.Replace("2.0", entry.GetName().Version.ToString());
+                this.Text = this.Text.Replace("2.0.2", entry.GetName().Version.ToString());
                 this.lblLicInfo.Text = _info.getDisplayLicenseInfo();
                 InitializeWorker();
             };

@@ -61,9 +61,9 @@ namespace Welralix.Olap.Schema
 
         public CubeDimensionInfo FindDimension(string dimensionName)
         {
-            // Reads the raw field rather than Dimensions. After Dimensions is set to null this
-            // loop throws NullReferenceException. Returns null when nothing matches.
-            foreach (var item in this.dimensions)
+            // Reads Dimensions, which maps a null field to empty. Returns null when nothing
+            // matches.
+            foreach (var item in this.Dimensions)
             {
                 if (item.Name == dimensionName)
                     return item;
