@@ -55,7 +55,7 @@ namespace Welralix.License.Gui
                 // returns null whenever the path does not pass.
                 if (IsFileValid())
                 {
-                    _result = new FileInfo(fileNameButtonEdit.Text);
+                    _result = new FileInfo(fileNameButtonEdit.Text.Trim());
                 }
                 return _result;
             }
