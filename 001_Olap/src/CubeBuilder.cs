@@ -34,7 +34,7 @@ internal sealed class CubeBuilder
             mg = CreateMeasureGroup( mgInfo,
                 AggregationFunction.Sum, // default aggregation function
                 false, 
-                String.Empty, // dummy sufix
+                String.Empty, // dummy suffix
                 false, 
                 true, // default visible 
                 pPackageInfo.IsStandardEdition);
@@ -65,7 +65,7 @@ internal sealed class CubeBuilder
     internal PackageInfo PackageSchema;
 
     // The text of the cube calculation script
-    private StringBuilder _sbCreateDrillDowntAction = new StringBuilder();
+    private StringBuilder _sbCalculationScript = new StringBuilder();
 
 	/// <summary>
 	/// Возвращает синтаксически корректное имя объекта
@@ -103,7 +103,7 @@ internal sealed class CubeBuilder
 	/// <summary>
 	/// Method that adds the schema information 
 	/// </summary>
-	internal void CreateMeasureTables(bool pIsParent, string pSufix)
+	internal void CreateMeasureTables(bool pIsParent, string pSuffix)
 	{
 		string tableName;
 		DataTable dataTable;
@@ -114,7 +114,7 @@ internal sealed class CubeBuilder
 		{
 			// The suffix lets the same measure groups be emitted as separate tables; an existing
 			// table is reused and only missing columns are added.
-			tableName = GetObjectName(mgInfo) + pSufix;
+			tableName = GetObjectName(mgInfo) + pSuffix;
 				
 			if (SourceView.Schema.Tables.Contains(tableName))
 			{
@@ -155,7 +155,7 @@ internal sealed class CubeBuilder
 					// twice with the same suffix adds a duplicate relation name, which the DataSet
 					// rejects. The dimension table must already be in the schema with its primary
 					// key column.
-					SourceView.Schema.Relations.Add(GetObjectName(mgInfo) + pSufix + dimColumn.ColumnName, 
+					SourceView.Schema.Relations.Add(GetObjectName(mgInfo) + pSuffix + dimColumn.ColumnName, 
 						SourceView.Schema.Tables[referenceInfo.Dimension.Name].Columns[referenceInfo.Dimension.GetPK().Name], dimColumn);
 				}
 			}
@@ -169,7 +169,7 @@ internal sealed class CubeBuilder
 	{
 		// The script text is started here so the header precedes every per-measure block appended
 		// later.
-		_sbCreateDrillDowntAction.AppendLine(StringResolver.LookupText(1482850564));
+		_sbCalculationScript.AppendLine(StringResolver.LookupText(1482850564));
 
 		Cube = Database.Cubes.Add(CubeSchema.Name);
 		Cube.Source = new DataSourceViewBinding(SourceView.Name);
@@ -329,10 +329,10 @@ internal sealed class CubeBuilder
         MgInfo pMgInfo
         , AggregationFunction pAggregationFunction
         , bool pHasImageColumn
-        , string pSufix
+        , string pSuffix
         , bool pIgnoreImages
         , bool pIsVisible
-        , bool pstandardEdition
+        , bool pStandardEdition
         )
     {
         var mg = Cube.MeasureGroups.Add(pMgInfo.Name);
@@ -357,14 +357,11 @@ internal sealed class CubeBuilder
             }
         }
 
-        // имя условия при его наличии
-        string PNAME;
         // добавляем все меры факта
 
         foreach (MgMeasureInfo mgMeasureInfo in pMgInfo.Measures)
         {
-            PNAME = mgMeasureInfo.Column;
-            var m = CreateMeasure(mgMeasureInfo.Column + pSufix
+            var m = CreateMeasure(mgMeasureInfo.Column + pSuffix
                                 , pAggregationFunction
                                 , pMgInfo.FactTableName,
                                  mg
@@ -413,7 +410,7 @@ internal sealed class CubeBuilder
                     // && binds tighter than ||: the last-child entry is added for its own marker,
                     // or for the first-child marker only in standard edition.
                     if (suffix.StartsWith(StringResolver.LookupText(1482850393)) ||
-                        suffix.StartsWith(StringResolver.LookupText(1482850730)) && pstandardEdition != false)
+                        suffix.StartsWith(StringResolver.LookupText(1482850730)) && pStandardEdition)
                     {
                         if (!children.ContainsKey(StringResolver.LookupText(1482850393)))
                         {
@@ -423,15 +420,15 @@ internal sealed class CubeBuilder
                 }
                 sAgg = mgMeasureInfo.AggregationFunction;
 
-                var measureBaseName = mg.Name + StringResolver.LookupText(1482850682) + PNAME;
+                var measureBaseName = mg.Name + StringResolver.LookupText(1482850682) + mgMeasureInfo.Column;
 
 
-                _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482850527), measureBaseName);
+                _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482850527), measureBaseName);
 
                 for (int i = 0; i < children.Count; i++)
                 {
                     suffix = (string)children.GetByIndex(i);
-                    var measureName = PNAME + StringResolver.LookupText(1482850504) + suffix;
+                    var measureName = mgMeasureInfo.Column + StringResolver.LookupText(1482850504) + suffix;
                     AggregationFunction aggregation;
 
                     if (suffix == StringResolver.LookupText(1482850730))
@@ -450,42 +447,38 @@ internal sealed class CubeBuilder
 
                     // In standard edition the first-child measure is not physical; it has no
                     // column and no measure, only the script lines below.
-                    if (!(suffix == StringResolver.LookupText(1482850730) && pstandardEdition))
+                    if (!(suffix == StringResolver.LookupText(1482850730) && pStandardEdition))
                     {
                         // Получаем ссылку в хранилище и проверяем наличие меры
-                        var dataSourseView = Cube.Parent.DataSourceViews[0];
+                        var dataSourceView = Cube.Parent.DataSourceViews[0];
 
-                        var table = dataSourseView.Schema.Tables[pMgInfo.FactTableName];
+                        var table = dataSourceView.Schema.Tables[pMgInfo.FactTableName];
 
-                        if (table.Columns.Contains(measureName))
-                        {
-                            var dataColumn = table.Columns[measureName];
-                        }
-                        else
+                        if (!table.Columns.Contains(measureName))
                         {
                             // The derived column copies the type of the base column, so the base
                             // column must already exist in the fact table.
                             var dataColumn = table.Columns.Add(measureName
-                                                          , table.Columns[PNAME].DataType);
+                                                          , table.Columns[mgMeasureInfo.Column].DataType);
                             dataColumn.ExtendedProperties[StringResolver.LookupText(1482858267)] = StringResolver.LookupText(1482850544);
                         }
                     }
 
                     if (suffix == StringResolver.LookupText(1482850730))
                     {
-                        if (pstandardEdition)
+                        if (pStandardEdition)
                         {
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482850559), measureBaseName, suffix);
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482850494), measureBaseName, suffix);
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482851264), measureBaseName, suffix);
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482850926), measureBaseName, suffix);
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482850992), measureBaseName, suffix);
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482851807), measureBaseName, suffix);
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482851427), measureBaseName, suffix);
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482850559), measureBaseName, suffix);
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482850494), measureBaseName, suffix);
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482851264), measureBaseName, suffix);
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482850926), measureBaseName, suffix);
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482850992), measureBaseName, suffix);
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482851807), measureBaseName, suffix);
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482851427), measureBaseName, suffix);
                         }
                         else
                         {
-                            _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482851461),
+                            _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482851461),
                                 measureBaseName,
                                 suffix,
                                 StringResolver.LookupText(1482852289),
@@ -494,7 +487,7 @@ internal sealed class CubeBuilder
                     }
                     else if (suffix == StringResolver.LookupText(1482850393))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482852337),
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482852337),
                             measureBaseName,
                             suffix,
                             StringResolver.LookupText(1482852289),
@@ -502,42 +495,42 @@ internal sealed class CubeBuilder
                     }
                     else if (suffix == StringResolver.LookupText(1482851891))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482851878), measureBaseName, suffix);
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482851878), measureBaseName, suffix);
                     }
                     else if (suffix == StringResolver.LookupText(1482852681))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482852732), measureBaseName, suffix);
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482852732), measureBaseName, suffix);
                     }
                     else if (suffix == StringResolver.LookupText(1482852743))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482852794), measureBaseName, suffix);
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482852794), measureBaseName, suffix);
                     }
                     else if (suffix == StringResolver.LookupText(1482852424))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482852451), measureBaseName, suffix, sItems);
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482852451), measureBaseName, suffix, sItems);
                     }
                     else if (suffix == StringResolver.LookupText(1482853145))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482853168), measureBaseName, suffix, sItems);
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482853168), measureBaseName, suffix, sItems);
                     }
                     else if (suffix == StringResolver.LookupText(1482853074))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482853061), measureBaseName, suffix, sItems);
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482853061), measureBaseName, suffix, sItems);
                     }
                     else if (suffix == StringResolver.LookupText(1482853858))
                     {
-                        _sbCreateDrillDowntAction.AppendFormat(StringResolver.LookupText(1482853781), measureBaseName, suffix, sItems);
+                        _sbCalculationScript.AppendFormat(StringResolver.LookupText(1482853781), measureBaseName, suffix, sItems);
                     }
 
 
                     // Derived measure names follow the same base plus separator plus suffix
                     // pattern as the columns added above, so the measure binds to that column.
-                    if (!(suffix == StringResolver.LookupText(1482850730) && pstandardEdition))
-                        CreateMeasure(PNAME + StringResolver.LookupText(1482850504) + suffix
+                    if (!(suffix == StringResolver.LookupText(1482850730) && pStandardEdition))
+                        CreateMeasure(mgMeasureInfo.Column + StringResolver.LookupText(1482850504) + suffix
                                    , aggregation
                                    , pMgInfo.FactTableName,
                                    mg
-                                   , PNAME + StringResolver.LookupText(1482850504) + suffix
+                                   , mgMeasureInfo.Column + StringResolver.LookupText(1482850504) + suffix
                                    , mgMeasureInfo.DisplayFolder
                                    , mgMeasureInfo.Format
                                     );
@@ -630,9 +623,9 @@ internal sealed class CubeBuilder
 	/// <summary>
 	/// Метод, линкующий группу мер со связанным измерением
 	/// </summary>
-    private void AddLinkedDimension(MeasureGroup pMG, string pItemsPrefix, string pFactTableName, string pFactColumnFK, bool pHasImages)
+    private void AddLinkedDimension(MeasureGroup pMG, string pCubeDimName, string pFactTableName, string pFactColumnFK, bool pHasImages)
 	{
-		CubeDimension  cDim = pMG.Parent.Dimensions.GetByName(pItemsPrefix);
+		CubeDimension  cDim = pMG.Parent.Dimensions.GetByName(pCubeDimName);
 
 		RegularMeasureGroupDimension mgDimension = new 
 			RegularMeasureGroupDimension(cDim.ID);
@@ -811,9 +804,9 @@ internal sealed class CubeBuilder
 		Command command = new Command();
 		// Only the first calculation is used; an empty list throws. Its marker is replaced by line
 		// breaks before it is appended to the generated text.
-		_sbCreateDrillDowntAction.Append(CubeSchema.Calculations[0].Expression.Replace(StringResolver.LookupText(1482857255), System.Environment.NewLine));
+		_sbCalculationScript.Append(CubeSchema.Calculations[0].Expression.Replace(StringResolver.LookupText(1482857255), System.Environment.NewLine));
 
-		command.Text = _sbCreateDrillDowntAction.ToString();
+		command.Text = _sbCalculationScript.ToString();
 
 		Cube.MdxScripts[StringResolver.LookupText(1482854245)].Commands.Add(command);
 	}
