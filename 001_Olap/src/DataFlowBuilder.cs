@@ -137,10 +137,10 @@ internal abstract class DataFlowBuilder
 
         // Every upstream column starts as ignored. ConfigureExternalMetadata then marks the
         // matching ones read-only, so this must run before that call.
-        IDTSVirtualInput90 virtInput0 = target.InputCollection[0].GetVirtualInput();
-        foreach (IDTSVirtualInputColumn90 virtCol0 in virtInput0.VirtualInputColumnCollection)
+        IDTSVirtualInput90 virtualInput = target.InputCollection[0].GetVirtualInput();
+        foreach (IDTSVirtualInputColumn90 virtualColumn in virtualInput.VirtualInputColumnCollection)
         {
-            wrapper.SetUsageType(target.InputCollection[0].ID, virtInput0, virtCol0.LineageID, DTSUsageType.UT_IGNORED);
+            wrapper.SetUsageType(target.InputCollection[0].ID, virtualInput, virtualColumn.LineageID, DTSUsageType.UT_IGNORED);
         }
 
         ConfigureExternalMetadata(target, wrapper, table, mode);
@@ -158,19 +158,19 @@ internal abstract class DataFlowBuilder
         DataMemberInfo dataMember,
         IDTSComponentMetaData90 component)
     {
-        IDTSComponentMetaData90 ydest = pipeline.GetMainPipe().ComponentMetaDataCollection.New();
-        ydest.ValidateExternalMetadata = true;
-        ydest.ComponentClassID = "Microsoft.OLEDBDestination.90";
+        IDTSComponentMetaData90 destination = pipeline.GetMainPipe().ComponentMetaDataCollection.New();
+        destination.ValidateExternalMetadata = true;
+        destination.ComponentClassID = "Microsoft.OLEDBDestination.90";
 
-        CManagedComponentWrapper wrapper = ydest.Instantiate();
+        CManagedComponentWrapper wrapper = destination.Instantiate();
         wrapper.ProvideComponentProperties();
 
-        ydest.Name = string.Format("Set Id of {0} (Key.[Registrator] = 0)", dataMember.DataMember);
+        destination.Name = string.Format("Set Id of {0} (Key.[Registrator] = 0)", dataMember.DataMember);
 
         ConnectionManager cm = CreateDestinationConnection();
 
-        ydest.RuntimeConnectionCollection[0].ConnectionManagerID = cm.ID;
-        ydest.RuntimeConnectionCollection[0].ConnectionManager =
+        destination.RuntimeConnectionCollection[0].ConnectionManagerID = cm.ID;
+        destination.RuntimeConnectionCollection[0].ConnectionManager =
             Microsoft.SqlServer.Dts.Runtime.DtsConvert.ToConnectionManager90(cm);
 
         string strCol;
@@ -192,18 +192,18 @@ internal abstract class DataFlowBuilder
             // Set Dimension.Attr.
             outDim = GetPackageInfo().FindDimension(((ReferenceInfo)dataMember).TypeName);
 
-            string scolRegType = Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(
+            string dimensionName = Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(
                 outDim.Name,
                 typeof(string));
 
             outputColType = GetKeyDataType(outDim);
 
-            string most = outDim.KeyAttribute().Name;
+            string keyName = outDim.KeyAttribute().Name;
 
-            strCol = "Source.[" + most
-            + "] IN ( SELECT TOP 1 _RL.[" + most
+            strCol = "Source.[" + keyName
+            + "] IN ( SELECT TOP 1 _RL.[" + keyName
             + StringResolver.LookupText(1482854530)
-            + scolRegType + StringResolver.LookupText(1482854587);
+            + dimensionName + StringResolver.LookupText(1482854587);
         }
         else
         {
@@ -223,44 +223,44 @@ internal abstract class DataFlowBuilder
         // AliasColumns.
         wrapper.SetComponentProperty("AliasColumns", spropCols);
 
-        ConnectComponents(pipeline, component, ydest);
+        ConnectComponents(pipeline, component, destination);
 
-        IDTSVirtualInput90 virtInput0 = ydest.InputCollection[0].GetVirtualInput();
+        IDTSVirtualInput90 virtualInput = destination.InputCollection[0].GetVirtualInput();
         // Error rows from this destination are ignored instead of failing the flow.
-        ydest.OutputCollection[0].ErrorRowDisposition = DTSRowDisposition.RD_IgnoreFailure;
-        foreach (IDTSVirtualInputColumn90 virtCol0 in virtInput0.VirtualInputColumnCollection)
+        destination.OutputCollection[0].ErrorRowDisposition = DTSRowDisposition.RD_IgnoreFailure;
+        foreach (IDTSVirtualInputColumn90 virtualColumn in virtualInput.VirtualInputColumnCollection)
         {
             // Column names are compared exactly here, case-sensitively, unlike the Find helpers.
             // Every column other than the member is ignored.
-            if (virtCol0.Name == dataMember.DataMember)
+            if (virtualColumn.Name == dataMember.DataMember)
             {
-                IDTSInputColumn90 inputColumn = wrapper.SetUsageType(ydest.InputCollection[0].ID, virtInput0, virtCol0.LineageID, DTSUsageType.UT_READONLY);
+                IDTSInputColumn90 inputColumn = wrapper.SetUsageType(destination.InputCollection[0].ID, virtualInput, virtualColumn.LineageID, DTSUsageType.UT_READONLY);
                 wrapper.SetInputColumnProperty(
-                    ydest.InputCollection[0].ID,
+                    destination.InputCollection[0].ID,
                     inputColumn.ID,
                     StringResolver.LookupText(1482854938),
                     StringResolver.LookupText(1482854966));
 
-                IDTSOutputColumn90 outputColumn = ydest.OutputCollection[0].OutputColumnCollection.New();
+                IDTSOutputColumn90 outputColumn = destination.OutputCollection[0].OutputColumnCollection.New();
 
                 // The "_SIC" suffix must match the name ConfigureExternalMetadata builds for GUID
                 // members in Lookup mode, or that member will not be found downstream.
                 outputColumn.Name = dataMember.DataMember + "_SIC";
 
-                IDTSCustomProperty90 c0Property = outputColumn.CustomPropertyCollection.New();
-                c0Property.Name = "MergeJoinLeftInputCol";
-                c0Property.Value = "_SIC";
+                IDTSCustomProperty90 property = outputColumn.CustomPropertyCollection.New();
+                property.Name = "MergeJoinLeftInputCol";
+                property.Value = "_SIC";
 
                 outputColumn.SetDataTypeProperties(outputColType, 0, 0, 0, 0);
                 outputColumn.TruncationRowDisposition = DTSRowDisposition.RD_IgnoreFailure;
             }
             else
             {
-                wrapper.SetUsageType(ydest.InputCollection[0].ID, virtInput0, virtCol0.LineageID, DTSUsageType.UT_IGNORED);
+                wrapper.SetUsageType(destination.InputCollection[0].ID, virtualInput, virtualColumn.LineageID, DTSUsageType.UT_IGNORED);
             }
         }
 
-        return ydest;
+        return destination;
     }
 
     /// <summary>
@@ -288,87 +288,87 @@ internal abstract class DataFlowBuilder
     {
         DataMemberInfo[] members = table.GetAllDataMembers();
 
-        IDTSVirtualInput90 sewInput = target.InputCollection[0].GetVirtualInput();
+        IDTSVirtualInput90 virtualInput = target.InputCollection[0].GetVirtualInput();
 
         foreach (DataMemberInfo dataMember in members)
         {
             string colName = dataMember.DataMember;
 
             // AsAttribute is applied to every member, references included, to read the DB type.
-            bool isuuid = dataMember.AsAttribute().DbType == SqlDbType.UniqueIdentifier;
+            bool isGuid = dataMember.AsAttribute().DbType == SqlDbType.UniqueIdentifier;
 
             // In Lookup mode a GUID member is read from the "_SIC" column added by
             // AddDestComponentForRegistrator.
-            if (isuuid && mode == LoadMode.Lookup)
+            if (isGuid && mode == LoadMode.Lookup)
             {
                 colName += "_SIC";
             }
 
-            IDTSVirtualInputColumn90 virtCol = FindVirtualInputColumn(sewInput, colName);
+            IDTSVirtualInputColumn90 virtCol = FindVirtualInputColumn(virtualInput, colName);
             
             if (virtCol != null)
             {
-                wrapper.SetUsageType(target.InputCollection[0].ID, sewInput, virtCol.LineageID, DTSUsageType.UT_READONLY);
+                wrapper.SetUsageType(target.InputCollection[0].ID, virtualInput, virtCol.LineageID, DTSUsageType.UT_READONLY);
 
                 IDTSInputColumn90 inputCol = FindInputColumn(target.InputCollection[0], colName);
 
-                IDTSExternalMetadataColumn90 ewsMetadataColumn = target.InputCollection[0].ExternalMetadataColumnCollection.New();
+                IDTSExternalMetadataColumn90 metadataColumn = target.InputCollection[0].ExternalMetadataColumnCollection.New();
 
                 AttributeInfo attr = dataMember.AsAttribute();
 
                 // In Source mode a GUID member gets two external columns. The first, Name + "_SIC"
                 // as DT_GUID, is bound to the input. The second, the plain name with an integer
                 // key type, is created but not bound to any input column.
-                if (mode == LoadMode.Source && isuuid)
+                if (mode == LoadMode.Source && isGuid)
                 {
-                    inputCol.ExternalMetadataColumnID = ewsMetadataColumn.ID;
-                    ewsMetadataColumn.Name = dataMember.Name + "_SIC";
-                    ewsMetadataColumn.DataType = RuntimeWrapper.DataType.DT_GUID;
+                    inputCol.ExternalMetadataColumnID = metadataColumn.ID;
+                    metadataColumn.Name = dataMember.Name + "_SIC";
+                    metadataColumn.DataType = RuntimeWrapper.DataType.DT_GUID;
                     // The variable is reassigned here, but the first column keeps its binding to
                     // the input column.
-                    ewsMetadataColumn = target.InputCollection[0].ExternalMetadataColumnCollection.New();
-                    ewsMetadataColumn.Name = dataMember.Name;
+                    metadataColumn = target.InputCollection[0].ExternalMetadataColumnCollection.New();
+                    metadataColumn.Name = dataMember.Name;
 
                     // A primary key takes its width from the table. Any other GUID member is
                     // DT_I4.
                     if (dataMember is AttributeInfo && ((AttributeInfo)dataMember).IsPrimaryKey && table != null)
                     {
-                        ewsMetadataColumn.DataType = GetKeyDataType(table);
+                        metadataColumn.DataType = GetKeyDataType(table);
                     }
                     else
                     {
-                        ewsMetadataColumn.DataType = RuntimeWrapper.DataType.DT_I4;
+                        metadataColumn.DataType = RuntimeWrapper.DataType.DT_I4;
                     }
                 }
                 else
                 {
-                    inputCol.ExternalMetadataColumnID = ewsMetadataColumn.ID;
-                    ewsMetadataColumn.Name = dataMember.Name;
+                    inputCol.ExternalMetadataColumnID = metadataColumn.ID;
+                    metadataColumn.Name = dataMember.Name;
 
                     // In Lookup mode a GUID member carries the resolved integer key. A reference
                     // uses its dimension's key width; otherwise DT_I4 is used.
-                    if (isuuid && mode == LoadMode.Lookup)
+                    if (isGuid && mode == LoadMode.Lookup)
                     {
                         if (dataMember is ReferenceInfo)
                         {
-                            ewsMetadataColumn.DataType = GetKeyDataType(((ReferenceInfo)dataMember).Dimension);
+                            metadataColumn.DataType = GetKeyDataType(((ReferenceInfo)dataMember).Dimension);
                         }
                         else
                         {
-                            ewsMetadataColumn.DataType = RuntimeWrapper.DataType.DT_I4;
+                            metadataColumn.DataType = RuntimeWrapper.DataType.DT_I4;
                         }
                     }
                     else
                     {
-                        ewsMetadataColumn.DataType = attr.DTSDataType;
+                        metadataColumn.DataType = attr.DTSDataType;
                     }
 
                     // Precision, scale and length always come from the attribute, even when the
                     // data type was overridden above.
-                    ewsMetadataColumn.Precision = attr.Precision;
-                    ewsMetadataColumn.Scale = attr.Scale;
-                    ewsMetadataColumn.Length = attr.Length;
-                    ewsMetadataColumn.CodePage = inputCol.CodePage;
+                    metadataColumn.Precision = attr.Precision;
+                    metadataColumn.Scale = attr.Scale;
+                    metadataColumn.Length = attr.Length;
+                    metadataColumn.CodePage = inputCol.CodePage;
                 }
             }
         }
@@ -379,18 +379,18 @@ internal abstract class DataFlowBuilder
     /// </summary>
     internal static IDTSInputColumn90 FindInputColumn(IDTSInput90 input, string name)
     {
-        IDTSInputColumn90 ewsInputColumn = null;
+        IDTSInputColumn90 foundColumn = null;
 
         foreach (IDTSInputColumn90 curInputColumn in input.InputColumnCollection)
         {
             if (string.Compare(curInputColumn.Name, name, true) == 0)
             {
-                ewsInputColumn = curInputColumn;
+                foundColumn = curInputColumn;
                 break;
             }
         }
 
-        return ewsInputColumn;
+        return foundColumn;
     }
 
     /// <summary>
@@ -399,23 +399,23 @@ internal abstract class DataFlowBuilder
     /// </summary>
     internal static IDTSOutputColumn90 GetOutputColumn(IDTSOutput90 output, string name)
     {
-        IDTSOutputColumn90 ewsOutputColumn = null;
+        IDTSOutputColumn90 foundColumn = null;
 
         foreach (IDTSOutputColumn90 outputColumn in output.OutputColumnCollection)
         {
             if (string.Compare(outputColumn.Name, name, true) == 0)
             {
-                ewsOutputColumn = outputColumn;
+                foundColumn = outputColumn;
                 break;
             }
         }
 
-        if (ewsOutputColumn == null)
+        if (foundColumn == null)
         {
             throw new Exception(string.Format("Can not find {0}", name));
         }
 
-        return ewsOutputColumn;
+        return foundColumn;
     }
 
     /// <summary>
@@ -423,18 +423,18 @@ internal abstract class DataFlowBuilder
     /// </summary>
     internal static IDTSVirtualInputColumn90 FindVirtualInputColumn(IDTSVirtualInput90 input, string name)
     {
-        IDTSVirtualInputColumn90 ewsVirtualInputColumn = null;
+        IDTSVirtualInputColumn90 foundColumn = null;
 
         foreach (IDTSVirtualInputColumn90 virtualInputColumn in input.VirtualInputColumnCollection)
         {
             if (string.Compare(virtualInputColumn.Name, name, true) == 0)
             {
-                ewsVirtualInputColumn = virtualInputColumn;
+                foundColumn = virtualInputColumn;
                 break;
             }
         }
 
-        return ewsVirtualInputColumn;
+        return foundColumn;
     }
 
     internal ConnectionManager CreateDestinationConnection()
@@ -450,19 +450,19 @@ internal abstract class DataFlowBuilder
     {
         log.Debug("Creating execute SQL task");
 
-        TaskHost createCubeTask = 
+        TaskHost sqlTask = 
             (TaskHost)sequence.GetSequence().Executables.Add("Microsoft.ExecuteSQLTask");
 
-        createCubeTask.Name = name;
+        sqlTask.Name = name;
 
-        IDTSExecuteSQL executeSql = createCubeTask.InnerObject as IDTSExecuteSQL;
+        IDTSExecuteSQL executeSql = sqlTask.InnerObject as IDTSExecuteSQL;
 
         executeSql.Connection = GetConnectionFactory().GetOrAddConnection(
             connectionString, "OLEDB").ID;
 
         executeSql.SqlStatementSourceType = SqlStatementSourceType.DirectInput;
         executeSql.SqlStatementSource = sql;
-        return createCubeTask;
+        return sqlTask;
     }
 
     internal ForEachLoop AddForEachLoop(SequenceNode sequence, string name)
@@ -533,7 +533,7 @@ internal abstract class DataFlowBuilder
         return null;
     }
 
-    internal void SetOutputColumnProperty2(
+    internal void SetOutputColumnProperty(
         CManagedComponentWrapper wrapper,
         IDTSOutput90 output,
         IDTSOutputColumn90 column,
@@ -552,7 +552,7 @@ internal abstract class DataFlowBuilder
         wrapper.SetOutputColumnProperty(output.ID, column.ID, propertyName, value);
     }
 
-    internal void SetInputColumnProperty2(
+    internal void SetInputColumnProperty(
         CManagedComponentWrapper wrapper,
         IDTSInput90 input,
         IDTSInputColumn90 column,
@@ -614,7 +614,7 @@ internal abstract class DataFlowBuilder
                 valueColumn = inputColumn;
             }
 
-            SetInputColumnProperty2(wrapper, input, inputColumn, StringResolver.LookupText(1482855920), pivotUsage, false);
+            SetInputColumnProperty(wrapper, input, inputColumn, StringResolver.LookupText(1482855920), pivotUsage, false);
             inputColumn.ErrorRowDisposition = DTSRowDisposition.RD_IgnoreFailure;
         }
 
