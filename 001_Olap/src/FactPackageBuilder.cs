@@ -123,18 +123,18 @@ using Welralix.Olap.Licensing;
         protected Executable CreateGuidLookupTask(SequenceNode scOk, PackageInfo pi, string query)
         {
             logger.Debug("create DefaultMemberDim");
-            TableInfo tableDefualtMemberDim = new TableInfo();
-            tableDefualtMemberDim.Name = StringResolver.LookupText(1482874358);
+            TableInfo tableDefaultMemberDim = new TableInfo();
+            tableDefaultMemberDim.Name = StringResolver.LookupText(1482874358);
 
-            CommandInfo cmdDefualtMemberDimSource = new CommandInfo();
-            cmdDefualtMemberDimSource.CommandText = query;
-            cmdDefualtMemberDimSource.ConnectionString =
+            CommandInfo cmdDefaultMemberDimSource = new CommandInfo();
+            cmdDefaultMemberDimSource.CommandText = query;
+            cmdDefaultMemberDimSource.ConnectionString =
                 ((CommandInfo)pi.Tables[0].Source.Source).ConnectionString;
 
-            tableDefualtMemberDim.Source = new SourceInfo();
-            tableDefualtMemberDim.Source.Source = cmdDefualtMemberDimSource;
+            tableDefaultMemberDim.Source = new SourceInfo();
+            tableDefaultMemberDim.Source.Source = cmdDefaultMemberDimSource;
 
-            tableDefualtMemberDim.Attributes = new AttributeInfo[1];
+            tableDefaultMemberDim.Attributes = new AttributeInfo[1];
             AttributeInfo keyAttr = new AttributeInfo();
 
             // Name is the pipeline column matched by name in AddDestinationComponent; DataMember
@@ -143,15 +143,15 @@ using Welralix.Olap.Licensing;
             keyAttr.DataMember = "Default_Member";
             keyAttr.DbType = SqlDbType.UniqueIdentifier;
 
-            tableDefualtMemberDim.Attributes[0] = keyAttr;
+            tableDefaultMemberDim.Attributes[0] = keyAttr;
 
             //Etl task
             PipelineComponentBuilder df = new PipelineComponentBuilder(scOk, StringResolver.LookupText(1482874258));
 
             IDTSComponentMetaData90 component
-                = CreateSourceComponent(df, tableDefualtMemberDim.Source.Source);
+                = CreateSourceComponent(df, tableDefaultMemberDim.Source.Source);
 
-            CreateTableFlow(df, tableDefualtMemberDim, component, LoadMode.Append);
+            CreateTableFlow(df, tableDefaultMemberDim, component, LoadMode.Append);
 
             return df.GetTaskHost();
         }
@@ -165,7 +165,7 @@ using Welralix.Olap.Licensing;
         protected IDTSComponentMetaData90 AddLookupComponent(PipelineComponentBuilder df,
             IDTSComponentMetaData90 source)
         {
-            IDTSComponentMetaData90 component = ((IDTSPipeline90)df.GetMainPipe()).ComponentMetaDataCollection.New();
+            IDTSComponentMetaData90 component = df.GetMainPipe().ComponentMetaDataCollection.New();
 
             component.ValidateExternalMetadata = true;
             component.ComponentClassID = "SSDT.CastorKeyGenerator";
@@ -200,10 +200,10 @@ using Welralix.Olap.Licensing;
                     // change together.
                     outputColumn.Name = "key";
 
-                    IDTSCustomProperty90 newCustomPropMS = outputColumn.CustomPropertyCollection.New();
+                    IDTSCustomProperty90 customProperty = outputColumn.CustomPropertyCollection.New();
 
-                    newCustomPropMS.Name = StringResolver.LookupText(1482854949);
-                    newCustomPropMS.Value = StringResolver.LookupText(1482858190);
+                    customProperty.Name = StringResolver.LookupText(1482854949);
+                    customProperty.Value = StringResolver.LookupText(1482858190);
 
                     outputColumn.SetDataTypeProperties(DataType.DT_STR, 50, 0, 0, GetPackageInfo().CodePage);
 
@@ -226,7 +226,7 @@ using Welralix.Olap.Licensing;
         {            // create component and metadata
 
             IDTSComponentMetaData90 component
-                = ((IDTSPipeline90)df.GetMainPipe()).ComponentMetaDataCollection.New();
+                = df.GetMainPipe().ComponentMetaDataCollection.New();
 
             component.ValidateExternalMetadata = true;
             component.ComponentClassID = StringResolver.LookupText(1482874295);
@@ -246,7 +246,7 @@ using Welralix.Olap.Licensing;
                 if (vColumn.Name == "key" ||
                     vColumn.Name == StringResolver.LookupText(1482873946))
                 {
-                    IDTSInputColumn90 inputColumn = instance.SetUsageType(component.InputCollection[0].ID, vInput, vColumn.LineageID, DTSUsageType.UT_READONLY);
+                    instance.SetUsageType(component.InputCollection[0].ID, vInput, vColumn.LineageID, DTSUsageType.UT_READONLY);
                 }
             }
 
@@ -268,13 +268,13 @@ using Welralix.Olap.Licensing;
                 // redirected or truncated.
                 outputColumn.TruncationRowDisposition = DTSRowDisposition.RD_FailComponent;
 
-                IDTSCustomProperty90 newCustomPropMS = outputColumn.CustomPropertyCollection.New();
-                newCustomPropMS.Name = StringResolver.LookupText(1482854829);
-                newCustomPropMS.Value = StringResolver.LookupText(1482873970);
+                IDTSCustomProperty90 customProperty = outputColumn.CustomPropertyCollection.New();
+                customProperty.Name = StringResolver.LookupText(1482854829);
+                customProperty.Value = StringResolver.LookupText(1482873970);
 
-                newCustomPropMS = outputColumn.CustomPropertyCollection.New();
-                newCustomPropMS.Name = StringResolver.LookupText(1482854518);
-                newCustomPropMS.Value = StringResolver.LookupText(1482873960);
+                customProperty = outputColumn.CustomPropertyCollection.New();
+                customProperty.Name = StringResolver.LookupText(1482854518);
+                customProperty.Value = StringResolver.LookupText(1482873960);
             }
             return component;
         }
@@ -283,7 +283,7 @@ using Welralix.Olap.Licensing;
             IDTSComponentMetaData90 source)
         {
             IDTSComponentMetaData90 component
-                = ((IDTSPipeline90)df.GetMainPipe()).ComponentMetaDataCollection.New();
+                = df.GetMainPipe().ComponentMetaDataCollection.New();
 
             component.ComponentClassID = StringResolver.LookupText(1482873856);
 
@@ -302,7 +302,7 @@ using Welralix.Olap.Licensing;
             instance.SetComponentProperty(StringResolver.LookupText(1482854693), 3);
             instance.SetComponentProperty(StringResolver.LookupText(1482854874), false);
 
-            IDTSPath90 path = ((IDTSPipeline90)df.GetMainPipe()).PathCollection.New();
+            IDTSPath90 path = df.GetMainPipe().PathCollection.New();
 
             // The path is attached before the virtual input is read so upstream columns are
             // visible on it.
