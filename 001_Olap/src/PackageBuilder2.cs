@@ -35,32 +35,32 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
         // Limits the package to one executable at a time, so sibling sequences run one after
         // another and never concurrently.
         GetConnectionFactory().GetPackage().MaxConcurrentExecutables = 1;
-        SequenceNode donwLoaderBuilder = new SequenceNode(GetConnectionFactory(), StringResolver.LookupText(1482857373));
+        SequenceNode downLoaderBuilder = new SequenceNode(GetConnectionFactory(), StringResolver.LookupText(1482857373));
 
-        Executable loader = AddSqlTask(donwLoaderBuilder, StringResolver.LookupText(1482874006), GetPackageInfo().GetDestConnectionString(), GetRootCommandText());
-        SequenceNode calcLastDataBuilder = new SequenceNode(donwLoaderBuilder, StringResolver.LookupText(1482873995));
+        Executable loader = AddSqlTask(downLoaderBuilder, StringResolver.LookupText(1482874006), GetPackageInfo().GetDestConnectionString(), GetRootCommandText());
+        SequenceNode calcLastDataBuilder = new SequenceNode(downLoaderBuilder, StringResolver.LookupText(1482873995));
         Sequence sequence = calcLastDataBuilder.GetSequence();
         // The extract-and-prepare sequence runs in a required transaction, so its tasks commit or
         // roll back together.
         sequence.Properties[StringResolver.LookupText(1482874041)].SetValue(sequence, DTSTransactionOption.Required);
         AddDatabaseSetupTask(calcLastDataBuilder);
         // Database setup starts only after the root SQL task succeeds.
-        AddSuccessConstraint(donwLoaderBuilder, loader, calcLastDataBuilder.GetSequence());
+        AddSuccessConstraint(downLoaderBuilder, loader, calcLastDataBuilder.GetSequence());
 
-        SequenceNode syncAllDataBuilder = new SequenceNode(donwLoaderBuilder, StringResolver.LookupText(1482874705));
+        SequenceNode syncAllDataBuilder = new SequenceNode(downLoaderBuilder, StringResolver.LookupText(1482874705));
         AddIncrementalLoadSequences(syncAllDataBuilder);
-        AddSuccessConstraint(donwLoaderBuilder, calcLastDataBuilder.GetSequence(), syncAllDataBuilder.GetSequence());
+        AddSuccessConstraint(downLoaderBuilder, calcLastDataBuilder.GetSequence(), syncAllDataBuilder.GetSequence());
 
         // The common command runs between the per-table sync and the incremental load, and is
         // fetched from the package actions by name; a missing action or a non-command source makes
         // the cast or lookup throw.
         CommandInfo commandInfo = (CommandInfo)GetPackageInfo().GetActionByName(StringResolver.LookupText(1482874695)).Source.Source;
-        Executable commonCommand = AddSqlTask(donwLoaderBuilder, StringResolver.LookupText(1482874695),
+        Executable commonCommand = AddSqlTask(downLoaderBuilder, StringResolver.LookupText(1482874695),
             commandInfo.ConnectionString,
             commandInfo.CommandText);
-        AddSuccessConstraint(donwLoaderBuilder, syncAllDataBuilder.GetSequence(), commonCommand);
+        AddSuccessConstraint(downLoaderBuilder, syncAllDataBuilder.GetSequence(), commonCommand);
 
-        SequenceNode incLoaderBuilder = new SequenceNode(donwLoaderBuilder, StringResolver.LookupText(1482874624));
+        SequenceNode incLoaderBuilder = new SequenceNode(downLoaderBuilder, StringResolver.LookupText(1482874624));
         sequence = incLoaderBuilder.GetSequence();
         // The incremental loader sequence is also transactional, so preparation, table tasks and
         // finalize are committed together.
@@ -84,14 +84,14 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
         AddSuccessConstraint(incLoaderBuilder, placeholder, finalizeBuilder.GetSequence());
 
         // The incremental loader starts only after the common command succeeds.
-        AddSuccessConstraint(donwLoaderBuilder, commonCommand, incLoaderBuilder.GetSequence());
+        AddSuccessConstraint(downLoaderBuilder, commonCommand, incLoaderBuilder.GetSequence());
 
-        SequenceNode processAfterLoading = new SequenceNode(donwLoaderBuilder, StringResolver.LookupText(1482874816));
+        SequenceNode processAfterLoading = new SequenceNode(downLoaderBuilder, StringResolver.LookupText(1482874816));
         sequence = processAfterLoading.GetSequence();
         sequence.Properties[StringResolver.LookupText(1482874041)].SetValue(sequence, DTSTransactionOption.Required);
         // Cube processing runs last, in its own transaction, after the incremental loader
         // succeeds.
-        AddSuccessConstraint(donwLoaderBuilder, incLoaderBuilder.GetSequence(), processAfterLoading.GetSequence());
+        AddSuccessConstraint(downLoaderBuilder, incLoaderBuilder.GetSequence(), processAfterLoading.GetSequence());
         AddProcessingSteps(processAfterLoading);
     }
 
@@ -265,33 +265,33 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
     /// </summary>
     private string GetRootCommandText()
     {
-        StringBuilder outputDLLCommand = new StringBuilder();
+        StringBuilder outputDdlCommand = new StringBuilder();
         foreach (TableInfo ti in GetPackageInfo().Tables)
         {
             if (ti.GetOlapObject() != null && ti.IncrementInfo != null)
             {
-                outputDLLCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ti.Name + StringResolver.LookupText(1482868501), typeof(string)));
-                outputDLLCommand.AppendLine();
-                outputDLLCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ti.Name + StringResolver.LookupText(1482868484), typeof(string)));
-                outputDLLCommand.AppendLine();
+                outputDdlCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ti.Name + StringResolver.LookupText(1482868501), typeof(string)));
+                outputDdlCommand.AppendLine();
+                outputDdlCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ti.Name + StringResolver.LookupText(1482868484), typeof(string)));
+                outputDdlCommand.AppendLine();
             }
         }
         foreach (CubeInfo ci in GetPackageInfo().Cubes)
         {
-            outputDLLCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868501), typeof(string)));
-            outputDLLCommand.AppendLine();
-            outputDLLCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868484), typeof(string)));
-            outputDLLCommand.AppendLine();
-            outputDLLCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868535), typeof(string)));
-            outputDLLCommand.AppendLine();
-            outputDLLCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868519), typeof(string)));
-            outputDLLCommand.AppendLine();
+            outputDdlCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868501), typeof(string)));
+            outputDdlCommand.AppendLine();
+            outputDdlCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868484), typeof(string)));
+            outputDdlCommand.AppendLine();
+            outputDdlCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868535), typeof(string)));
+            outputDdlCommand.AppendLine();
+            outputDdlCommand.AppendFormat(StringResolver.LookupText(1482868606), Microsoft.AnalysisServices.Utils.GetSyntacticallyValidName(ci.Name + StringResolver.LookupText(1482868519), typeof(string)));
+            outputDdlCommand.AppendLine();
         }
 
-        outputDLLCommand.AppendLine(StringResolver.LookupText(1482868695));
-        outputDLLCommand.AppendLine(StringResolver.LookupText(1482868706));
+        outputDdlCommand.AppendLine(StringResolver.LookupText(1482868695));
+        outputDdlCommand.AppendLine(StringResolver.LookupText(1482868706));
 
-        return outputDLLCommand.ToString();
+        return outputDdlCommand.ToString();
     }
 
     protected void AddProcessingSteps(SequenceNode builder)
@@ -341,15 +341,14 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
 
         GetConnectionFactory().AddVariable(StringResolver.LookupText(1482869068), false, string.Empty);
 
-        ForEachVariableMappings fem = forEachResultSetLoop.VariableMappings;
+        ForEachVariableMappings mappings = forEachResultSetLoop.VariableMappings;
 
-        ForEachVariableMapping fev = fem.Add();
-        fev.VariableName = StringResolver.LookupText(1482869108);
+        ForEachVariableMapping mapping = mappings.Add();
+        mapping.VariableName = StringResolver.LookupText(1482869108);
         // Only column 0 of each row is used.
-        fev.ValueIndex = 0;
+        mapping.ValueIndex = 0;
 
-        string schemaDdl = StringResolver.LookupText(1482869094);
-        CommandInfo ddlcommandInfo = (CommandInfo)GetPackageInfo().GetActionByName(schemaDdl).Source.Source;
+        CommandInfo ddlcommandInfo = (CommandInfo)GetPackageInfo().GetActionByName(StringResolver.LookupText(1482869094)).Source.Source;
 
         TaskHost ddlSchemaHost = CreateScriptTask(forEachResultSetLoop.Executables, StringResolver.LookupText(1482856874), ddlcommandInfo.CommandText);
         // The script task reads the per-row variable and writes into the output variable, which
@@ -359,9 +358,9 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
 
         AddSuccessConstraint(builder, selectTask, forEachResultSetLoop);
 
-        TaskHost itString = (TaskHost)builder.GetSequence().Executables.Add(StringResolver.LookupText(1482856656));
-        itString.Name = StringResolver.LookupText(1482869142);
-        ASExecuteDDLTask ddlTask = itString.InnerObject as ASExecuteDDLTask;
+        TaskHost ddlTaskHost = (TaskHost)builder.GetSequence().Executables.Add(StringResolver.LookupText(1482856656));
+        ddlTaskHost.Name = StringResolver.LookupText(1482869142);
+        ASExecuteDDLTask ddlTask = ddlTaskHost.InnerObject as ASExecuteDDLTask;
 
         // The DDL task connects to Analysis Services through a connection built from the
         // destination database's connection info.
@@ -371,15 +370,15 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
         ddlTask.SourceType = DDLSourceType.Variable;
         ddlTask.Source = StringResolver.LookupText(1482869127);
 
-        AddSuccessConstraint(builder, forEachResultSetLoop, itString);
+        AddSuccessConstraint(builder, forEachResultSetLoop, ddlTaskHost);
 
         ddlcommandInfo = (CommandInfo)GetPackageInfo().GetActionByName(StringResolver.LookupText(1482869153)).Source.Source;
 
-        Executable itStringDDL = AddSqlTask(builder, StringResolver.LookupText(1482869153), ddlcommandInfo.ConnectionString, ddlcommandInfo.CommandText);
+        Executable followUpTask = AddSqlTask(builder, StringResolver.LookupText(1482869153), ddlcommandInfo.ConnectionString, ddlcommandInfo.CommandText);
         // The follow-up SQL step runs only after the DDL task succeeds, and deployment follows it.
-        AddSuccessConstraint(builder, itString, itStringDDL);
+        AddSuccessConstraint(builder, ddlTaskHost, followUpTask);
 
-        AddDeployTasks(builder, itStringDDL);
+        AddDeployTasks(builder, followUpTask);
     }
 
     /// <summary>
@@ -388,9 +387,7 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
     /// </summary>
     protected TaskHost CreateScriptTask(Executables parent, string name, string command)
     {
-        Executable rootExe = parent.Add(StringResolver.LookupText(1482868758));
-
-        TaskHost scriptTaskHost = (TaskHost)rootExe;
+        TaskHost scriptTaskHost = (TaskHost)parent.Add(StringResolver.LookupText(1482868758));
         scriptTaskHost.Name = name;
         scriptTaskHost.Description = name;
 
@@ -401,9 +398,9 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
 
         // The project name is part of both source file names and of the generated code, so they
         // must agree.
-        string codeProviderName = scriptTask.VsaProjectName;
-        string filename = StringResolver.LookupText(1482868798) + codeProviderName
-            + StringResolver.LookupText(1482868947) + codeProviderName
+        string projectName = scriptTask.VsaProjectName;
+        string filename = StringResolver.LookupText(1482868798) + projectName
+            + StringResolver.LookupText(1482868947) + projectName
             + StringResolver.LookupText(1482868955);
 
         StringBuilder codeBuilder = new StringBuilder();
@@ -411,12 +408,12 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
         codeBuilder.AppendLine(StringResolver.LookupText(1482868966));
         codeBuilder.AppendLine(StringResolver.LookupText(1482869513));
         codeBuilder.AppendLine(StringResolver.LookupText(1482869563));
-        codeBuilder.AppendLine(StringResolver.LookupText(1482869544) + codeProviderName + StringResolver.LookupText(1482869703));
+        codeBuilder.AppendLine(StringResolver.LookupText(1482869544) + projectName + StringResolver.LookupText(1482869703));
         codeBuilder.AppendLine(StringResolver.LookupText(1482869708));
-        codeBuilder.AppendLine(StringResolver.LookupText(1482869683) + codeProviderName + StringResolver.LookupText(1482869703));
+        codeBuilder.AppendLine(StringResolver.LookupText(1482869683) + projectName + StringResolver.LookupText(1482869703));
         codeBuilder.AppendLine(StringResolver.LookupText(1482869669));
         codeBuilder.AppendLine(StringResolver.LookupText(1482869392));
-        codeBuilder.AppendLine(StringResolver.LookupText(1482869422) + codeProviderName + StringResolver.LookupText(1482870086));
+        codeBuilder.AppendLine(StringResolver.LookupText(1482869422) + projectName + StringResolver.LookupText(1482870086));
         codeBuilder.AppendLine(StringResolver.LookupText(1482870092));
         codeBuilder.AppendLine(StringResolver.LookupText(1482870243));
         codeBuilder.AppendLine(StringResolver.LookupText(1482870161));
@@ -444,7 +441,7 @@ internal sealed class PackageBuilder2 : DataFlowBuilder
 
         scriptTask.CodeProvider.PutSourceCode(filename, codeBuilder.ToString());
 
-        filename = StringResolver.LookupText(1482868798) + codeProviderName + StringResolver.LookupText(1482879449);
+        filename = StringResolver.LookupText(1482868798) + projectName + StringResolver.LookupText(1482879449);
         // The second file holds the caller's command text unchanged.
         scriptTask.CodeProvider.PutSourceCode(filename, command);
 
