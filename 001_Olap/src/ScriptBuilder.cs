@@ -63,10 +63,10 @@ static class ScriptBuilder
             AttributeInfo key = tab.GetKeyOrIdentity();
             if (key != null)
             {
-                string displacementName = key.DataMember;
+                string keyMember = key.DataMember;
 
-                SourceElementInfo fact = tab.Source.Source;
-                index = CreateSqlStatement(index, displacementName, sqlScript, fact);
+                SourceElementInfo source = tab.Source.Source;
+                index = CreateSqlStatement(index, keyMember, sqlScript, source);
             }
         }
         string text = sqlScript.ToString();
@@ -83,48 +83,48 @@ static class ScriptBuilder
     /// </summary>
     static int CreateSqlStatement(
         int index, 
-        string displacementName, 
+        string keyMember, 
         StringBuilder sqlScript,
-        SourceElementInfo fact)
+        SourceElementInfo source)
     {
-        if (fact is CommandInfo)
+        if (source is CommandInfo)
         {
-            string whereClause = ((CommandInfo)fact).CommandText;
-            WriteView(index, whereClause, displacementName, sqlScript);
+            string commandText = ((CommandInfo)source).CommandText;
+            WriteView(index, commandText, keyMember, sqlScript);
 
             index++;
         }
-        else if (fact is JoinInfo)
+        else if (source is JoinInfo)
         {
-            index = CreateSqlStatement(index, displacementName, sqlScript, ((JoinInfo)fact).Left.Source);
-            index = CreateSqlStatement(index, displacementName, sqlScript, ((JoinInfo)fact).Right.Source);
+            index = CreateSqlStatement(index, keyMember, sqlScript, ((JoinInfo)source).Left.Source);
+            index = CreateSqlStatement(index, keyMember, sqlScript, ((JoinInfo)source).Right.Source);
         }
 
         return index;
     }
 
-    static void WriteView(int index, string whereClause, string displacementName, StringBuilder stringBuilder)
+    static void WriteView(int index, string commandText, string keyMember, StringBuilder stringBuilder)
     {
         // The separator is always appended, even after the last statement, so the caller has to
         // trim it.
-        stringBuilder.AppendFormat(StringResolver.LookupText(1482858790), displacementName, whereClause, index);
+        stringBuilder.AppendFormat(StringResolver.LookupText(1482858790), keyMember, commandText, index);
         stringBuilder.Append(" UNION ");
     }
 
-    internal static string BuildConfigurationScript(string mergedViewName, int timeout)
+    internal static string BuildConfigurationScript(string databaseName, int databaseSize)
     {
         StringWriter script = new StringWriter();
 
-        script.WriteLine(StringResolver.LookupText(1482859002), mergedViewName);
+        script.WriteLine(StringResolver.LookupText(1482859002), databaseName);
         script.WriteLine(StringResolver.LookupText(1482858943));
-        script.WriteLine(StringResolver.LookupText(1482858921), mergedViewName);
+        script.WriteLine(StringResolver.LookupText(1482858921), databaseName);
         script.WriteLine(StringResolver.LookupText(1482858565));
-        script.WriteLine(StringResolver.LookupText(1482858609), mergedViewName);
-        script.WriteLine(StringResolver.LookupText(1482858509), mergedViewName, timeout);
-        // The second setting gets a fifth of the timeout, using integer division. For example, 100
+        script.WriteLine(StringResolver.LookupText(1482858609), databaseName);
+        script.WriteLine(StringResolver.LookupText(1482858509), databaseName, databaseSize);
+        // The second setting gets a fifth of the size, using integer division. For example, 100
         // gives 20, and anything under 5 gives 0.
-        script.WriteLine(StringResolver.LookupText(1482858731), mergedViewName, timeout/5);
-        script.WriteLine(StringResolver.LookupText(1482859333), mergedViewName);
+        script.WriteLine(StringResolver.LookupText(1482858731), databaseName, databaseSize/5);
+        script.WriteLine(StringResolver.LookupText(1482859333), databaseName);
 
         return script.ToString();
     }
@@ -194,16 +194,16 @@ static class ScriptBuilder
         AttributeInfo dimKey = tab.GetKeyOrIdentity();
         foreach (AttributeInfo col in tab.Attributes)
         {
-            string type1;
+            string columnType;
             if (col.IsPrimaryKey)
             {
-                type1 = GetKeyType(tab);
+                columnType = GetKeyType(tab);
             }
             else
             {
-                type1 = GetSqlTypeName(col, true);
+                columnType = GetSqlTypeName(col, true);
             }
-            tableStatement.AppendFormat(StringResolver.LookupText(1482859052), col.Name, type1, comma);
+            tableStatement.AppendFormat(StringResolver.LookupText(1482859052), col.Name, columnType, comma);
             if (col == dimKey)
             {
                 tableStatement.Append(StringResolver.LookupText(1482859201));
@@ -255,9 +255,8 @@ static class ScriptBuilder
         if (isFact && tab.FindAttribute("MSUR_DATE") == null)
             tableStatement.Append(StringResolver.LookupText(1482859867));
         tableStatement.Append(StringResolver.LookupText(1482859873));
-        // The tab null check comes after tab has already been dereferenced above, so only the key
-        // condition decides this. dimKey is non-null inside this branch.
-        if (type == TableKind.Merged && tab != null && tab.GetKeyOrIdentity() != null)
+        // dimKey is non-null inside this branch.
+        if (type == TableKind.Merged && tab.GetKeyOrIdentity() != null)
         {
             string identity = dimKey.Name;
             tableStatement.Append(Environment.NewLine);
