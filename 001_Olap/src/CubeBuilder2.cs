@@ -158,9 +158,9 @@ internal sealed class CubeBuilder2 {
         }
     }
 
-    public static Dimension AddFactDimension(Database db, DataSourceView dsv, TableInfo tableType, SortedList attrs) {
+    public static Dimension AddFactDimension(Database db, DataSourceView dsv, TableInfo tableInfo, SortedList attrs) {
         // Suffixed with MKX so the name does not clash with the table's own dimension.
-        Dimension dim = db.Dimensions.Add(tableType.Name + CUBE_DIM_MKX_SUFF);
+        Dimension dim = db.Dimensions.Add(tableInfo.Name + CUBE_DIM_MKX_SUFF);
         //Установка типа измерения
         dim.Type = Microsoft.AnalysisServices.DimensionType.Regular;
 
@@ -186,12 +186,12 @@ internal sealed class CubeBuilder2 {
         attrKey.AttributeHierarchyVisible = false;
         // Uses the surrogate id column when the table has no key attribute, matching the column
         // that CreateTable adds.
-        attrKey.KeyColumns.Add(CubeSchemaHelpers.CreateDataItem(dsv, tableType.Name, tableType.GetKeyAttribute() == null ? IN_ID : tableType.GetKeyAttribute().Name));
+        attrKey.KeyColumns.Add(CubeSchemaHelpers.CreateDataItem(dsv, tableInfo.Name, tableInfo.GetKeyAttribute() == null ? IN_ID : tableInfo.GetKeyAttribute().Name));
 
         //Добавление остальных аттрибутов
         foreach (DictionaryEntry de in attrs) {
             CubeBuilder2.AddAttribute(
-                tableType, dsv, dim, (AttributeInfo)de.Value);
+                tableInfo, dsv, dim, (AttributeInfo)de.Value);
         }
 
         return dim;

@@ -46,7 +46,7 @@ internal sealed class PackageBuilder : SequenceNode
     {
         Connections connections = GetPackage().Connections;
         ConnectionManager connection = connections.Add(connectionType);
-        connection.Name = connectionType + " " + (connections.Count).ToString(CultureInfo.InvariantCulture);
+        connection.Name = connectionType + " " + connections.Count.ToString(CultureInfo.InvariantCulture);
         connection.ConnectionString = connectionString;
         return connection;
     }

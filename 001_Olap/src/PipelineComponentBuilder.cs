@@ -45,12 +45,12 @@ sealed class PipelineComponentBuilder
     }
 
 
-    internal IDTSComponentMetaData90 AddConnectedComponent(ConnectionManager connection, IDictionary<string, object> properties, IDTSComponentMetaData90 sourceDut, ComponentInitializer configurator)
+    internal IDTSComponentMetaData90 AddConnectedComponent(ConnectionManager connection, IDictionary<string, object> properties, IDTSComponentMetaData90 source, ComponentInitializer configurator)
     {
-        return CreateComponent("DTSAdapter.OleDbDestination", connection, properties, sourceDut, configurator);
+        return CreateComponent("DTSAdapter.OleDbDestination", connection, properties, source, configurator);
     }
 
-    internal IDTSComponentMetaData90 CreateComponent(string metaId, ConnectionManager connection, IDictionary<string, object> properties, IDTSComponentMetaData90 sourceDut, ComponentInitializer configurator)
+    internal IDTSComponentMetaData90 CreateComponent(string componentClassId, ConnectionManager connection, IDictionary<string, object> properties, IDTSComponentMetaData90 source, ComponentInitializer configurator)
     {
         // The order matters. Properties are set first, then the path is attached, then the
         // metadata is refreshed over a live connection, then the configurator runs, and only then
@@ -58,8 +58,8 @@ sealed class PipelineComponentBuilder
         // reinitialized.
         IDTSComponentMetaData90 component = _pipe.ComponentMetaDataCollection.New();
 
-        component.ComponentClassID = metaId;
-        component.Name = metaId.Replace('.', ' ');
+        component.ComponentClassID = componentClassId;
+        component.Name = componentClassId.Replace('.', ' ');
         component.ValidateExternalMetadata = false;
 
         CManagedComponentWrapper mcw = component.Instantiate();
@@ -76,10 +76,10 @@ sealed class PipelineComponentBuilder
                 mcw.SetComponentProperty(key, properties[key]);
         }
 
-        if (sourceDut != null)
+        if (source != null)
         {
             // Connects the first output of the upstream component to the first input of this one.
-            _pipe.PathCollection.New().AttachPathAndPropagateNotifications(sourceDut.OutputCollection[0], component.InputCollection[0]);
+            _pipe.PathCollection.New().AttachPathAndPropagateNotifications(source.OutputCollection[0], component.InputCollection[0]);
         }
 
         // The connection must be acquired before ReinitializeMetaData so column metadata can be

@@ -22,10 +22,10 @@ internal class SequenceNode {
     /// <summary>
     /// Конструктор объекта пакета
     /// </summary>
-    /// <param name="package"> Ссылка на пакет-родитель</param>
+    /// <param name="parent"> Ссылка на пакет-родитель</param>
     /// <param name="sequenceName"> Имя объекта</param>
-    internal SequenceNode(SequenceNode package, string sequenceName) {
-        _parent = package;
+    internal SequenceNode(SequenceNode parent, string sequenceName) {
+        _parent = parent;
         // The parent must already have its sequence, because CreateContainer adds the new
         // container into the parent's executables.
         create(sequenceName);

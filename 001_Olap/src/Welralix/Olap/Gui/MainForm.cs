@@ -230,7 +230,7 @@ namespace Welralix.Olap.Gui
             // Runs from the Load handler, so the worker starts once the form exists. Its progress
             // and completion events then come back on the UI thread.
             _worker = new GeneratorWorker(_info);
-            _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ThreadExchanger_RunWorkerCompleted);
+            _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
             _worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
             // Both the Cancel button and FormClosing call CancelAsync. That call throws if
             // cancellation support is off, so this must be set before the run starts.
@@ -238,7 +238,7 @@ namespace Welralix.Olap.Gui
             _worker.RunWorkerAsync();
         }
 
-        private void ThreadExchanger_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // A cancelled run takes this branch even if the work also failed. Cancel, from the
             // button or from closing the form, always ends in a clean exit.

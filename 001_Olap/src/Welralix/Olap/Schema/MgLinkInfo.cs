@@ -28,7 +28,7 @@ namespace Welralix.Olap.Schema
         /// Ключевой столбец измерения.
         /// </summary>
         [XmlAttribute("dimKeyColumn")]
-        public string dimKeyColumn
+        public string DimKeyColumn
         {
             get;
             set;
