@@ -35,8 +35,7 @@ internal sealed class CubeSchemaHelpers
 		    var oleDbType = (dc.DataType == typeof(decimal))
 		                          ? System.Data.OleDb.OleDbType.Currency
 		                          : OleDbTypeConverter.GetRestrictedOleDbType(dc.DataType);
-		    DataItem dataItem = new DataItem( pTableName, pColumnOfTable, oleDbType);
-			return dataItem;
+		    return new DataItem( pTableName, pColumnOfTable, oleDbType);
 		}
 		return null;
 	}
