@@ -255,8 +255,7 @@ static class ScriptBuilder
         if (isFact && tab.FindAttribute("MSUR_DATE") == null)
             tableStatement.Append(StringResolver.LookupText(1482859867));
         tableStatement.Append(StringResolver.LookupText(1482859873));
-        // dimKey is non-null inside this branch.
-        if (type == TableKind.Merged && tab.GetKeyOrIdentity() != null)
+        if (type == TableKind.Merged && dimKey != null)
         {
             string identity = dimKey.Name;
             tableStatement.Append(Environment.NewLine);
